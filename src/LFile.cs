@@ -634,7 +634,7 @@ namespace FENRALIX
 
 			StringToTime( time, m_timeFormat, ref ss, ref mm, ref hh );
 
-			result = pp_setvardate( m_handle, field, ss, mm, hh );
+			result = pp_setvardate( m_handle, field, hh, mm, ss );
 			return result;
 		}
 
@@ -1131,6 +1131,17 @@ namespace FENRALIX
 		[Browsable(false)]
 		public string ExpireMode
 		{
+			get
+			{
+				sbyte* buffer = (sbyte*)Marshal.AllocHGlobal(256).ToPointer();
+				*buffer = 0;
+
+				CheckError(GetVar(SK_GVARCHAR_EXPIREMODE, buffer));
+				string t = new string( buffer );
+				Marshal.FreeHGlobal(new IntPtr(buffer));
+
+				return t;
+			}
 			set
 			{
 				if (value.Length > 0)
@@ -1827,7 +1838,7 @@ namespace FENRALIX
 					*DataBuffer = (sbyte) toupper(*DataBuffer);
 					DataBuffer[1] = 0;
 
-					CheckError(SetVar( SK_GVARNUM_CPALGO2, DataBuffer ));
+					CheckError(SetVar( SK_GVARCHAR_CPDRIVE, DataBuffer ));
 
 					Marshal.FreeHGlobal( pBuffer );
 				}
@@ -2645,6 +2656,7 @@ namespace FENRALIX
 				pExecTimer.Enabled = false;
 
 				s_execTimerCount = 0;
+				m_execTimerExpired = 1;
 
 				raise_TimerExpired();
 
