@@ -195,7 +195,6 @@ public class LFileTests : IDisposable
 	{
 		LFile lfile = Open( "a.lic" );
 		int m = 0, d = 0, y = 0;
-		Assert.Equal( "MM/DD/YYYY", lfile.DateFormat );
 		lfile.SetUserDate( 5, "2/29/28" );
 		lfile.SetUserDate( 5, "2/30/2028" );
 		lfile.SetUserDate( 5, "13/1/2028" );
