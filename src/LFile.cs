@@ -231,7 +231,7 @@ namespace FENRALIX
 				if (retcode == 0)
 				{
 					retcode = *pTemp;
-					int tempret = CheckError( *pTemp );
+					CheckError( *pTemp );
 				}
 				else
 				{
@@ -332,7 +332,7 @@ namespace FENRALIX
 				if ( retcode == 0 )
 				{
 					retcode = *pTemp;
-					int tempret = CheckError( *pTemp );
+					CheckError( *pTemp );
 				}
 				else
 				{
@@ -472,9 +472,8 @@ namespace FENRALIX
 
 			if ( m_handle != 0 )
 			{
-				int t = pp_lfclose( m_handle );
+				result = pp_lfclose( m_handle );
 				m_handle = 0;
-				result = t;
 			}
 			else
 			{
@@ -486,8 +485,7 @@ namespace FENRALIX
 
 		private string GetFile()
 		{
-			string t = m_fileName;
-			return t;
+			return m_fileName;
 		}
 
 		private int UpdateLastUsedDate( int reset)
@@ -516,8 +514,6 @@ namespace FENRALIX
 
 		private int GetVar(int field, int* month_hours, int* day_minutes, int* year_secs)
 		{
-			int result;
-
 			if ( m_fileName == "" && m_handle == 0 )
 				return SK_OK;
 
@@ -530,14 +526,11 @@ namespace FENRALIX
 				(*year_secs) = 0;
 			}
 
-			result = t;
-			return result;
+			return t;
 		}
 
 		private int GetVar(int field, int* value)
 		{
-			int result;
-
 			if ( m_fileName == "" && m_handle == 0 )
 				return SK_OK;
 
@@ -554,14 +547,11 @@ namespace FENRALIX
 
 			Marshal.FreeHGlobal(new IntPtr(pnBufferSize));
 
-			result = t;
-			return result;
+			return t;
 		}
 
 		private int GetVar(int field, sbyte* value)
 		{
-			int result;
-
 			if ( m_fileName == "" && m_handle == 0 )
 				return SK_OK;
 
@@ -572,8 +562,7 @@ namespace FENRALIX
 				(*value) = 0;
 			}
 
-			result = t;
-			return result;
+			return t;
 		}
 
 		private int SetVar( int field, int value )
@@ -585,8 +574,7 @@ namespace FENRALIX
 			}
 			else
 			{
-				int t = pp_setvarnum(m_handle, field, value);
-				result = t;
+				result = pp_setvarnum(m_handle, field, value);
 			}
 
 			return result;
@@ -602,8 +590,7 @@ namespace FENRALIX
 			}
 			else
 			{
-				int t = pp_setvarchar( m_handle, field, value );
-				result = t;
+				result = pp_setvarchar( m_handle, field, value );
 			}
 
 			return result;
@@ -611,8 +598,7 @@ namespace FENRALIX
 
 		public int SetVarDate( SKGETVARDATE field, int month_hours, int day_minutes, int year_secs )
 		{
-			int result = CheckError( pp_setvardate( m_handle, (int)field, month_hours, day_minutes, year_secs ) );
-			return result;
+			return CheckError( pp_setvardate( m_handle, (int)field, month_hours, day_minutes, year_secs ) );
 		}
 
 		private int SetVarDate( int field, sbyte* date )
@@ -857,8 +843,7 @@ namespace FENRALIX
 
 		private bool IsValidSecond(int second)
 		{
-			bool result = IsValidMinute(second);
-			return result;
+			return IsValidMinute(second);
 		}
 
 		private void InitStatusTimer(int seconds)
@@ -883,9 +868,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				string t = m_fileName;
-
-				return t;
+				return m_fileName;
 			}
 			set
 			{
@@ -924,8 +907,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				SKLFTYPES t = m_type;
-				return t;
+				return m_type;
 			}
 			set
 			{
@@ -940,8 +922,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int t = m_openFlags;
-				return (SKLFOPENFLAGS)t;
+				return (SKLFOPENFLAGS)m_openFlags;
 			}
 			set
 			{
@@ -956,8 +937,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				string t = m_password;
-				return t;
+				return m_password;
 			}
 			set
 			{
@@ -971,8 +951,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int t = m_lastError;
-				return t;
+				return m_lastError;
 			}
 		}
 
@@ -982,8 +961,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int t = m_handle;
-				return t;
+				return m_handle;
 			}
 		}
 
@@ -1071,11 +1049,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int result;
-
-				result = m_execTime;
-
-				return result;
+				return m_execTime;
 			}
 			set
 			{
@@ -1181,9 +1155,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				bool t = m_ezTrial;
-
-				return t;
+				return m_ezTrial;
 			}
 			set
 			{
@@ -1242,8 +1214,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				string str = null;
-				str = this.ExpireMode;
+				string str = this.ExpireMode;
 
 				bool result;
 
@@ -1368,9 +1339,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				string t = new string( m_dateFormat );
-
-				return t;
+				return new string( m_dateFormat );
 			}
 		}
 
@@ -1382,8 +1351,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int t = UsersAllowed;
-				return t;
+				return UsersAllowed;
 			}
 			set
 			{
@@ -1397,7 +1365,6 @@ namespace FENRALIX
 		{
 			get
 			{
-				int result;
 				int myAvail;
 				int myUsers;
 				int myCount;
@@ -1409,9 +1376,7 @@ namespace FENRALIX
 				myCount = myUsers - myAvail;
 
 				if (myCount < 0) myCount = 0;
-				result = myCount;
-
-				return result;
+				return myCount;
 			}
 		}
 
@@ -1446,8 +1411,6 @@ namespace FENRALIX
 		{
 			get
 			{
-				int result;
-
 				int* pnValue = (int*)Marshal.AllocHGlobal(4).ToPointer();
 
 				IntPtr pSemPath = Marshal.StringToHGlobalAnsi( m_semPath );
@@ -1465,8 +1428,7 @@ namespace FENRALIX
 				if (t != SK_OK)
 					ret = 0;
 
-				result = ret;
-				return result;
+				return ret;
 			}
 		}
 
@@ -1476,8 +1438,6 @@ namespace FENRALIX
 		{
 			get
 			{
-				int result;
-
 				int* pValue = (int*)Marshal.AllocHGlobal(4).ToPointer();
 
 				IntPtr pSemPath = Marshal.StringToHGlobalAnsi( m_semPath );
@@ -1495,8 +1455,7 @@ namespace FENRALIX
 				if (semResult != SK_OK)
 					ret = 0;
 
-				result = ret;
-				return result;
+				return ret;
 			}
 		}
 
@@ -1507,8 +1466,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				string t = m_semPath;
-				return t;
+				return m_semPath;
 			}
 			set
 			{
@@ -1529,8 +1487,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				string t = m_semPrefix;
-				return t;
+				return m_semPrefix;
 			}
 			set
 			{
@@ -1545,8 +1502,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				SKSEMTYPES t = m_semType;
-				return t;
+				return m_semType;
 			}
 			set
 			{
@@ -1783,10 +1739,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int result;
-
-				result = pp_cenum();
-				return result;
+				return pp_cenum();
 			}
 		}
 
@@ -1797,9 +1750,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				bool t = m_bUseEZTrigger;
-
-				return t;
+				return m_bUseEZTrigger;
 			}
 			set
 			{
@@ -1875,8 +1826,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int t = m_cpFlags;
-				return t;
+				return m_cpFlags;
 			}
 			set
 			{
@@ -1891,8 +1841,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int t = m_cpTolerance;
-				return t;
+				return m_cpTolerance;
 			}
 			set
 			{
@@ -1908,8 +1857,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				bool t = m_bEnabled;
-				return t;
+				return m_bEnabled;
 			}
 			set
 			{
@@ -1929,9 +1877,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int t = m_statusChkInterval;
-
-				return t;
+				return m_statusChkInterval;
 			}
 			set
 			{
@@ -2024,20 +1970,17 @@ namespace FENRALIX
 
 		public int LFLock()
 		{
-			int localError = CheckError(pp_lflock( m_handle ));
-			return localError;
+			return CheckError(pp_lflock( m_handle ));
 		}
 
 		public int LFUnlock()
 		{
-			int localError = CheckError(pp_lfunlock( m_handle ));
-			return localError;
+			return CheckError(pp_lfunlock( m_handle ));
 		}
 
 		public int LibTest( int number)
 		{
-			int localError = pp_libtest( number );
-			return localError;
+			return pp_libtest( number );
 		}
 
 		public string NextPaymentDate( string date, int dop)
@@ -2065,7 +2008,7 @@ namespace FENRALIX
 
 			pp_npdate(pMonth, pDay, DataBuffer, dop);
 
-			int t = CheckError(GetFormattedDate(*DataBuffer, *pMonth, *pDay, szBuffer));
+			CheckError(GetFormattedDate(*DataBuffer, *pMonth, *pDay, szBuffer));
 
 			retVal = new string( szBuffer );
 
@@ -2079,14 +2022,12 @@ namespace FENRALIX
 
 		public int ResetLastUsedInfo()
 		{
-			int result = UpdateLastUsedDate( 1 );
-			return result;
+			return UpdateLastUsedDate( 1 );
 		}
 
 		public int UpdateLastUsedInfo()
 		{
-			int result = UpdateLastUsedDate( 0 );
-			return result;
+			return UpdateLastUsedDate( 0 );
 		}
 
 		public int ShowEZTriggerDlg( int hwnd, ref int errorcode)
@@ -2238,8 +2179,7 @@ namespace FENRALIX
 			else if (id == 0)
 				num = CPCompNo;
 
-			int result = CheckError(pp_copyadd( m_handle, flags, num));
-			return result;
+			return CheckError(pp_copyadd( m_handle, flags, num));
 		}
 
 		public int CPCheck(int action)
@@ -2428,8 +2368,7 @@ namespace FENRALIX
 		{
 			// pass-thru command
 
-			int result = pp_ndecrypt(number, seed);
-			return result;
+			return pp_ndecrypt(number, seed);
 		}
 
 		public int NEncrypt(int number, int seed)
@@ -2466,8 +2405,6 @@ namespace FENRALIX
 
 		public bool Redir(string drive )
 		{
-			bool result;
-
 			IntPtr pTemp = Marshal.StringToHGlobalAnsi( drive );
 
 			sbyte* szDrive = (sbyte*)pTemp.ToPointer();
@@ -2476,9 +2413,7 @@ namespace FENRALIX
 
 			Marshal.FreeHGlobal( pTemp );
 
-			result = t == 1;
-
-			return result;
+			return t == SK_OK;
 		}
 
 		public int GotoURL(int hwnd, int flags, string URL )
@@ -2498,8 +2433,6 @@ namespace FENRALIX
 
 		public int GetVarDate(SKGETVARDATE field, ref int month_hours, ref int day_minutes, ref int year_secs)
 		{
-			int result;
-
 			int* pMonthHours = (int*)Marshal.AllocHGlobal(4).ToPointer();
 			int* pDayMinutes = (int*)Marshal.AllocHGlobal(4).ToPointer();
 			int* pYearSecs = (int*)Marshal.AllocHGlobal(4).ToPointer();
@@ -2513,8 +2446,7 @@ namespace FENRALIX
 			Marshal.FreeHGlobal(new IntPtr(pDayMinutes));
 			Marshal.FreeHGlobal(new IntPtr(pYearSecs));
 
-			result = varResult;
-			return result;
+			return varResult;
 		}
 
 		public int SetVarChar( SKGETVARCHAR field, string value )
@@ -2534,25 +2466,16 @@ namespace FENRALIX
 
 		public int SetVarNum( SKGETVARNUM field, int value)
 		{
-			int result;
-
-			result = SetVar( (int) field, value );
-			return result;
+			return SetVar( (int) field, value );
 		}
 
 		public int SysInfo( SKSYSTEMTYPES flags )
 		{
-			int result;
-
-			result = pp_sysinfo( (int)flags );
-
-			return result;
+			return pp_sysinfo( (int)flags );
 		}
 
 		public int GetLicensedComputer( int slot )
 		{
-			int result;
-
 			int* pComputer = (int*)Marshal.AllocHGlobal(4).ToPointer();
 
 			if ( ( m_cpAlgorithm & SKCOPY_LIGHT ) != 0 )
@@ -2563,8 +2486,7 @@ namespace FENRALIX
 
 			Marshal.FreeHGlobal(new IntPtr(pComputer));
 
-			result = computer;
-			return result;
+			return computer;
 		}
 
 		public void SetLicensedComputer( int slot, int ID )
@@ -2700,8 +2622,6 @@ namespace FENRALIX
 			Bitmap bitmap;
 			Graphics GraphicsObject = null;
 			System.Reflection.Assembly this_assembly = null;
-			GraphicsObject = null;
-			bitmap = null;
 			if (DesignMode)
 			{
 				this_assembly = System.Reflection.Assembly.GetExecutingAssembly();
