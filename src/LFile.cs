@@ -235,7 +235,7 @@ namespace FENRALIX
 				}
 				else
 				{
-					bStatus = ( retcode == SK_EXPIRED || retcode == SK_CLOCKTURNEDBACK ) ? true : false;
+					bStatus = ( retcode == SK_EXPIRED || retcode == SK_CLOCKTURNEDBACK );
 				}
 				Marshal.FreeHGlobal(new IntPtr(pTemp));
 
@@ -258,10 +258,7 @@ namespace FENRALIX
 			}
 			else
 			{
-				if (pp_expired ( m_handle ) != 0)
-					bStatus = true;
-				else
-					bStatus = false;
+				bStatus = pp_expired ( m_handle ) != 0;
 
 				if (bStatus && m_lastStatus != SK_EXPIRED)
 				{
@@ -336,7 +333,7 @@ namespace FENRALIX
 				}
 				else
 				{
-					bStatus = ( retcode == SK_EXPIRED || retcode == SK_CLOCKTURNEDBACK ) ? true : false;
+					bStatus = ( retcode == SK_EXPIRED || retcode == SK_CLOCKTURNEDBACK );
 				}
 				Marshal.FreeHGlobal(new IntPtr(pTemp));
 
@@ -361,10 +358,7 @@ namespace FENRALIX
 			}
 			else
 			{
-				if (pp_expired ( m_handle ) != 0)
-					bStatus = true;
-				else
-					bStatus = false;
+				bStatus = pp_expired ( m_handle ) != 0;
 
 				if (bStatus && m_lastStatus != SK_EXPIRED)
 				{
@@ -787,58 +781,27 @@ namespace FENRALIX
 
 		private bool IsValidYear(int year)
 		{
-			int result;
-
-			if (year > 0 && year <= 9999)
-				result = 1;
-			else
-				result = 0;
-
-			return result != 0;
+			return year > 0 && year <= 9999;
 		}
 
 		private bool IsValidMonth(int month)
 		{
-			int result;
-
-			if (( month >= 1 ) && ( month <= 12 ))
-				result = 1;
-			else
-				result = 0;
-			return result != 0;
+			return ( month >= 1 ) && ( month <= 12 );
 		}
 
 		private bool IsValidDay(int day)
 		{
-			int result;
-
-			if (( day >= 1 ) && ( day <= 31 ))
-				result = 1;
-			else
-				result = 0;
-			return result != 0;
+			return ( day >= 1 ) && ( day <= 31 );
 		}
 
 		private bool IsValidHour(int hour)
 		{
-			int result;
-
-			if (( hour >= 0 ) && ( hour < 24 ))
-				result = 1;
-			else
-				result = 0;
-			return result != 0;
+			return ( hour >= 0 ) && ( hour < 24 );
 		}
 
 		private bool IsValidMinute( int minute)
 		{
-			int result;
-
-			if (( minute >= 0 ) && ( minute <= 60 ))
-				result = 1;
-			else
-				result = 0;
-			return result != 0;
+			return ( minute >= 0 ) && ( minute <= 60 );
 		}
 
 		private bool IsValidSecond(int second)
@@ -874,7 +837,7 @@ namespace FENRALIX
 			{
 				m_fileName = value;
 
-				if (!(this.DesignMode == true))
+				if (!this.DesignMode)
 				{
 					//  Only reopen the file again if the control has NOT
 					//  been disabled
@@ -971,14 +934,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int result;
-
-				if (m_handle != 0)
-					result = 1;
-				else
-					result = 0;
-
-				return result != 0;
+				return m_handle != 0;
 			}
 		}
 
@@ -1197,14 +1153,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int result;
-
-				if (pp_valdate(m_handle) == 1)
-					result = 0;
-				else
-					result = 1;
-
-				return result != 0;
+				return pp_valdate(m_handle) != SK_OK;
 			}
 		}
 
@@ -1222,10 +1171,7 @@ namespace FENRALIX
 				{
 					int mode = str[0];
 
-					if (( mode > 67 && ( mode <= 69 || mode == 83 )))
-						result = true;
-					else
-						result = false;
+					result = mode > 'C' && ( mode <= 'E' || mode == 'S' );
 				}
 				else
 				{
@@ -1243,17 +1189,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int result;
-
-				if (m_execTimerExpired != 0)
-					result = 1;
-				else
-					if (CheckStatus() != 0)
-						result = 1;
-					else
-						result = 0;
-
-				return (result == 0) ? false : true;
+				return m_execTimerExpired != 0 || CheckStatus() != 0;
 			}
 		}
 
@@ -1309,14 +1245,7 @@ namespace FENRALIX
 		{
 			get
 			{
-				int result;
-
-				if ( m_bUseLastUsedTime )
-					result = 1;
-				else
-					result = 0;
-
-				return result != 0;
+				return m_bUseLastUsedTime;
 			}
 			set
 			{
@@ -2058,9 +1987,9 @@ namespace FENRALIX
 				Marshal.FreeHGlobal( pPassword );
 
 				if (result == SK_INTERR1)
-					result = 1;
+					result = SK_OK;
 
-				if ( result == 1 )
+				if ( result == SK_OK )
 				{
 					if (m_bEnabled == true)
 						raise_StatusChanged( m_startup);
@@ -2325,7 +2254,7 @@ namespace FENRALIX
 			{
 				result = CheckError(pp_semclose( m_semHandle ));
 
-				if (result == 1)
+				if (result == SK_OK)
 				{
 					m_semHandle = 0;
 				}
@@ -2638,9 +2567,9 @@ namespace FENRALIX
 
 		protected override void OnSizeChanged(EventArgs e)
 		{
-			if (Width > 32 || Width < 32)
+			if (Width != 32)
 				Width = 32;
-			if (Height > 32 || Height < 32)
+			if (Height != 32)
 				Height = 32;
 			base.Invalidate();
 			base.OnSizeChanged(e);
