@@ -488,15 +488,15 @@ namespace FENRALIX
 
 			if ( m_handle != 0 )
 			{
-				int buffer1 = 0;
+				int flags = 0;
 
 				if ( reset != 0 )
-					buffer1 |= SKUPDDATE_RESET;
+					flags |= SKUPDDATE_RESET;
 
 				if ( !m_bUseLastUsedTime )
-					buffer1 |= SKUPDDATE_NOTIME;
+					flags |= SKUPDDATE_NOTIME;
 
-				result = CheckError( pp_upddate(m_handle, buffer1) );
+				result = CheckError( pp_upddate(m_handle, flags) );
 			}
 			else
 			{
@@ -528,18 +528,18 @@ namespace FENRALIX
 			if ( m_fileName == "" && m_handle == 0 )
 				return SK_OK;
 
-			int* pnBufferSize = (int*)Marshal.AllocHGlobal(4).ToPointer();
+			int* pNumber = (int*)Marshal.AllocHGlobal(4).ToPointer();
 
-			int t = pp_getvarnum( m_handle, field, pnBufferSize );
+			int t = pp_getvarnum( m_handle, field, pNumber );
 
 			if ( t != SK_OK )
 			{
-				*pnBufferSize = 0;
+				*pNumber = 0;
 			}
 
-			*value = *pnBufferSize;
+			*value = *pNumber;
 
-			Marshal.FreeHGlobal(new IntPtr(pnBufferSize));
+			Marshal.FreeHGlobal(new IntPtr(pNumber));
 
 			return t;
 		}
@@ -1435,9 +1435,7 @@ namespace FENRALIX
 			}
 			set
 			{
-				SKSEMTYPES Q = value;
-
-				switch ( Q )
+				switch ( value )
 				{
 					case SKSEMTYPES.SEMFILE:
 					{
@@ -1886,10 +1884,10 @@ namespace FENRALIX
 
 			IntPtr pPassword = Marshal.StringToHGlobalAnsi( password );
 
-			sbyte* speFilename = (sbyte*) pFilename.ToPointer();
-			sbyte* spePassword = (sbyte*) pPassword.ToPointer();
+			sbyte* szFilename = (sbyte*) pFilename.ToPointer();
+			sbyte* szPassword = (sbyte*) pPassword.ToPointer();
 
-			localError = CheckError(pp_lfdelete(speFilename, flags, (int)type, spePassword));
+			localError = CheckError(pp_lfdelete(szFilename, flags, (int)type, szPassword));
 
 			Marshal.FreeHGlobal( pFilename );
 			Marshal.FreeHGlobal( pPassword );
@@ -2055,8 +2053,8 @@ namespace FENRALIX
 
 			IntPtr pBuffer = Marshal.StringToHGlobalAnsi( labels );
 
-			int num4 = TCSessionCode;
-			int num3 = CPCompNo;
+			int sessionCode = TCSessionCode;
+			int compNo = CPCompNo;
 
 			sbyte* szBuffer = (sbyte*) pBuffer.ToPointer();
 
@@ -2065,7 +2063,7 @@ namespace FENRALIX
 				flags |= SKSHOWTRIGGERDLG_USEEZTRIGGER;   // 1;
 			}
 
-			result = pp_eztrig1dlg( hwnd, m_handle, flags, szBuffer, num4, num3, m_tcSeed, m_tcRegKey2Seed, pValue, pData);
+			result = pp_eztrig1dlg( hwnd, m_handle, flags, szBuffer, sessionCode, compNo, m_tcSeed, m_tcRegKey2Seed, pValue, pData);
 
 			if (result == SK_INTERR1)
 				result = SK_OK;
@@ -2115,20 +2113,20 @@ namespace FENRALIX
 		{
 			// modified to autorun the CPCheckFailed event
 
-			int val2;
+			int flags;
 			int num;
 
-			val2 = action | m_cpFlags;
+			flags = action | m_cpFlags;
 			num = CPCompNo;
 
 			int tolerance;
 
 			if ( ( m_cpAlgorithm & SKCOPY_LIGHT ) != 0 )
 			{
-				val2 = val2 | SKCPFLAG_SIMULATE;
+				flags = flags | SKCPFLAG_SIMULATE;
 				tolerance = m_cpTolerance;
 			}
-			else if ( ( val2 & 2 ) != 0 )
+			else if ( ( flags & 2 ) != 0 )
 			{
 				tolerance = 0;
 			}
@@ -2136,12 +2134,12 @@ namespace FENRALIX
 			{
 				tolerance = m_cpTolerance;
 			}
-			int val_ref2 = CheckError(pp_copycheckth( m_handle, val2, num, tolerance));
+			int result = CheckError(pp_copycheckth( m_handle, flags, num, tolerance));
 
-			if (val_ref2 != SK_OK)
+			if (result != SK_OK)
 				raise_CPCheckFailed();
 
-			return val_ref2;
+			return result;
 		}
 
 		public int CPDelete(int id)
@@ -2162,7 +2160,7 @@ namespace FENRALIX
 
 		public int Transfer(int step, string filename)
 		{
-			int val_ref = 0;
+			int handle = 0;
 
 			int result;
 			int num;
@@ -2187,16 +2185,16 @@ namespace FENRALIX
 			switch ( step )
 			{
 				case 1:
-					val_ref = 0;
+					handle = 0;
 					break;
 				case 2:
 				{
-					val_ref = m_handle;
+					handle = m_handle;
 					break;
 				}
 			}
 
-			result = CheckError(pp_transfer( val_ref, szBuffer, szPassword, num));
+			result = CheckError(pp_transfer( handle, szBuffer, szPassword, num));
 
 			if ( ( result == SK_OK ) && ( step == 2 ) )
 				CheckStatus( false, true, true);
@@ -2215,13 +2213,13 @@ namespace FENRALIX
 			int* pSemHandle = (int*)Marshal.AllocHGlobal(4).ToPointer();
 			*pSemHandle = m_semHandle;
 
-			IntPtr pTemp = Marshal.StringToHGlobalAnsi( m_semPath );
+			IntPtr pPath = Marshal.StringToHGlobalAnsi( m_semPath );
 
-			sbyte* szPath = (sbyte*)pTemp.ToPointer();
+			sbyte* szPath = (sbyte*)pPath.ToPointer();
 
-			IntPtr pTemp2 = Marshal.StringToHGlobalAnsi( this.m_semPrefix );
+			IntPtr pPrefix = Marshal.StringToHGlobalAnsi( this.m_semPrefix );
 
-			sbyte* szPref = (sbyte*)pTemp2.ToPointer();
+			sbyte* szPref = (sbyte*)pPrefix.ToPointer();
 
 			if ( m_semHandle == 0 )
 			{
@@ -2238,8 +2236,8 @@ namespace FENRALIX
 				result = SK_OK;
 			}
 
-			Marshal.FreeHGlobal( pTemp );
-			Marshal.FreeHGlobal( pTemp2 );
+			Marshal.FreeHGlobal( pPath );
+			Marshal.FreeHGlobal( pPrefix );
 
 			Marshal.FreeHGlobal(new IntPtr(pSemHandle));
 
@@ -2420,22 +2418,22 @@ namespace FENRALIX
 
 		public void SetLicensedComputer( int slot, int ID )
 		{
-			int val2 = 0;
-			int tcid = 0;
-			int val1 = 1;
+			int count = 0;
+			int computer = 0;
+			int flags = 1;
 
 			if ( ( m_cpAlgorithm & SKCOPY_LIGHT ) != 0 )
-				val1 = val1 | SKCPFLAG_SIMULATE;  //4;
+				flags = flags | SKCPFLAG_SIMULATE;  //4;
 
-			val2 = LicensedComputers;
+			count = LicensedComputers;
 
-			if (slot <= val2)
+			if (slot <= count)
 			{
-				tcid = GetLicensedComputer( slot );
-				CheckError(pp_copydelete( m_handle, tcid ));
+				computer = GetLicensedComputer( slot );
+				CheckError(pp_copydelete( m_handle, computer ));
 			}
 
-			CheckError(pp_copyadd( m_handle, val1, ID ));
+			CheckError(pp_copyadd( m_handle, flags, ID ));
 		}
 
 		public void SetUserDate(int field, string date)
