@@ -14,7 +14,7 @@ using System.Windows.Forms.Design;
 using FENRALIX;
 using Xunit;
 
-// Each job of LFile, through LFile itself, on licence files it makes with the PPP stand-in.
+// Each feature of LFile, through LFile itself, on licence files it makes with the PPP stand-in.
 public class LFileTests : IDisposable
 {
 	readonly string dir = Path.Combine( Path.GetTempPath(), Guid.NewGuid().ToString( "N" ) );
