@@ -231,11 +231,11 @@ namespace FENRALIX
 				if (retcode == 0)
 				{
 					retcode = *pTemp;
-					CheckError( *pTemp );
+					int tempret = CheckError( *pTemp );
 				}
 				else
 				{
-					bStatus = ( retcode == SK_EXPIRED || retcode == SK_CLOCKTURNEDBACK );
+					bStatus = ( retcode == SK_EXPIRED || retcode == SK_CLOCKTURNEDBACK ) ? true : false;
 				}
 				Marshal.FreeHGlobal(new IntPtr(pTemp));
 
@@ -258,7 +258,10 @@ namespace FENRALIX
 			}
 			else
 			{
-				bStatus = pp_expired ( m_handle ) != 0;
+				if (pp_expired ( m_handle ) != 0)
+					bStatus = true;
+				else
+					bStatus = false;
 
 				if (bStatus && m_lastStatus != SK_EXPIRED)
 				{
@@ -329,11 +332,11 @@ namespace FENRALIX
 				if ( retcode == 0 )
 				{
 					retcode = *pTemp;
-					CheckError( *pTemp );
+					int tempret = CheckError( *pTemp );
 				}
 				else
 				{
-					bStatus = ( retcode == SK_EXPIRED || retcode == SK_CLOCKTURNEDBACK );
+					bStatus = ( retcode == SK_EXPIRED || retcode == SK_CLOCKTURNEDBACK ) ? true : false;
 				}
 				Marshal.FreeHGlobal(new IntPtr(pTemp));
 
@@ -358,7 +361,10 @@ namespace FENRALIX
 			}
 			else
 			{
-				bStatus = pp_expired ( m_handle ) != 0;
+				if (pp_expired ( m_handle ) != 0)
+					bStatus = true;
+				else
+					bStatus = false;
 
 				if (bStatus && m_lastStatus != SK_EXPIRED)
 				{
@@ -488,15 +494,15 @@ namespace FENRALIX
 
 			if ( m_handle != 0 )
 			{
-				int flags = 0;
+				int buffer1 = 0;
 
 				if ( reset != 0 )
-					flags |= SKUPDDATE_RESET;
+					buffer1 |= SKUPDDATE_RESET;
 
 				if ( !m_bUseLastUsedTime )
-					flags |= SKUPDDATE_NOTIME;
+					buffer1 |= SKUPDDATE_NOTIME;
 
-				result = CheckError( pp_upddate(m_handle, flags) );
+				result = CheckError( pp_upddate(m_handle, buffer1) );
 			}
 			else
 			{
@@ -1153,7 +1159,14 @@ namespace FENRALIX
 		{
 			get
 			{
-				return pp_valdate(m_handle) != SK_OK;
+				int result;
+
+				if (pp_valdate(m_handle) == 1)
+					result = 0;
+				else
+					result = 1;
+
+				return result != 0;
 			}
 		}
 
@@ -1163,7 +1176,8 @@ namespace FENRALIX
 		{
 			get
 			{
-				string str = this.ExpireMode;
+				string str = null;
+				str = this.ExpireMode;
 
 				bool result;
 
@@ -1171,7 +1185,10 @@ namespace FENRALIX
 				{
 					int mode = str[0];
 
-					result = mode > 'C' && ( mode <= 'E' || mode == 'S' );
+					if (( mode > 67 && ( mode <= 69 || mode == 83 )))
+						result = true;
+					else
+						result = false;
 				}
 				else
 				{
@@ -1189,7 +1206,17 @@ namespace FENRALIX
 		{
 			get
 			{
-				return m_execTimerExpired != 0 || CheckStatus() != 0;
+				int result;
+
+				if (m_execTimerExpired != 0)
+					result = 1;
+				else
+					if (CheckStatus() != 0)
+						result = 1;
+					else
+						result = 0;
+
+				return (result == 0) ? false : true;
 			}
 		}
 
@@ -1985,9 +2012,9 @@ namespace FENRALIX
 				Marshal.FreeHGlobal( pPassword );
 
 				if (result == SK_INTERR1)
-					result = SK_OK;
+					result = 1;
 
-				if ( result == SK_OK )
+				if ( result == 1 )
 				{
 					if (m_bEnabled == true)
 						raise_StatusChanged( m_startup);
@@ -2053,8 +2080,8 @@ namespace FENRALIX
 
 			IntPtr pBuffer = Marshal.StringToHGlobalAnsi( labels );
 
-			int sessionCode = TCSessionCode;
-			int compNo = CPCompNo;
+			int num4 = TCSessionCode;
+			int num3 = CPCompNo;
 
 			sbyte* szBuffer = (sbyte*) pBuffer.ToPointer();
 
@@ -2063,7 +2090,7 @@ namespace FENRALIX
 				flags |= SKSHOWTRIGGERDLG_USEEZTRIGGER;   // 1;
 			}
 
-			result = pp_eztrig1dlg( hwnd, m_handle, flags, szBuffer, sessionCode, compNo, m_tcSeed, m_tcRegKey2Seed, pValue, pData);
+			result = pp_eztrig1dlg( hwnd, m_handle, flags, szBuffer, num4, num3, m_tcSeed, m_tcRegKey2Seed, pValue, pData);
 
 			if (result == SK_INTERR1)
 				result = SK_OK;
@@ -2113,20 +2140,20 @@ namespace FENRALIX
 		{
 			// modified to autorun the CPCheckFailed event
 
-			int flags;
+			int val2;
 			int num;
 
-			flags = action | m_cpFlags;
+			val2 = action | m_cpFlags;
 			num = CPCompNo;
 
 			int tolerance;
 
 			if ( ( m_cpAlgorithm & SKCOPY_LIGHT ) != 0 )
 			{
-				flags = flags | SKCPFLAG_SIMULATE;
+				val2 = val2 | SKCPFLAG_SIMULATE;
 				tolerance = m_cpTolerance;
 			}
-			else if ( ( flags & 2 ) != 0 )
+			else if ( ( val2 & 2 ) != 0 )
 			{
 				tolerance = 0;
 			}
@@ -2134,12 +2161,12 @@ namespace FENRALIX
 			{
 				tolerance = m_cpTolerance;
 			}
-			int result = CheckError(pp_copycheckth( m_handle, flags, num, tolerance));
+			int val_ref2 = CheckError(pp_copycheckth( m_handle, val2, num, tolerance));
 
-			if (result != SK_OK)
+			if (val_ref2 != SK_OK)
 				raise_CPCheckFailed();
 
-			return result;
+			return val_ref2;
 		}
 
 		public int CPDelete(int id)
@@ -2418,22 +2445,22 @@ namespace FENRALIX
 
 		public void SetLicensedComputer( int slot, int ID )
 		{
-			int count = 0;
-			int computer = 0;
-			int flags = 1;
+			int val2 = 0;
+			int tcid = 0;
+			int val1 = 1;
 
 			if ( ( m_cpAlgorithm & SKCOPY_LIGHT ) != 0 )
-				flags = flags | SKCPFLAG_SIMULATE;  //4;
+				val1 = val1 | SKCPFLAG_SIMULATE;  //4;
 
-			count = LicensedComputers;
+			val2 = LicensedComputers;
 
-			if (slot <= count)
+			if (slot <= val2)
 			{
-				computer = GetLicensedComputer( slot );
-				CheckError(pp_copydelete( m_handle, computer ));
+				tcid = GetLicensedComputer( slot );
+				CheckError(pp_copydelete( m_handle, tcid ));
 			}
 
-			CheckError(pp_copyadd( m_handle, flags, ID ));
+			CheckError(pp_copyadd( m_handle, val1, ID ));
 		}
 
 		public void SetUserDate(int field, string date)
